@@ -2521,7 +2521,7 @@ namespace ActuarialFunctions
                     {
                         for (i = 1; i <= 120; i++)
                         {
-                            tblScale.SetValue(Coeff * (double)tblScale1.GetValue(i) + Coeff1 * (double)tblScale2.GetValue(i), i);
+                            tblScale.SetValue(Coeff * (double)tblScale1.GetValue(i, 1) + Coeff1 * (double)tblScale2.GetValue(i, 1), i, 1);
                         }
                     }
                     else
@@ -2674,9 +2674,8 @@ namespace ActuarialFunctions
             ****************************************************************/
 
             double ret = 0;
-            // Convert.ToInt32 turns an omitted code into 0 before Optional.Check applies its
-            // default of 1.
-            int intCode = Optional.Check(Convert.ToInt32(Code_Opt), 1);
+            // Optional.Check gives the default of 1 when the code is omitted.
+            int intCode = Optional.Check(Code_Opt, 1);
             // YYYYMM key, for example June 2015 gives 201506; the day is ignored.
             long longdate = 100 * Dt.Year + Dt.Month;
 
@@ -3093,8 +3092,8 @@ namespace ActuarialFunctions
                 {
                     d = d + 1500 * Math.Round(zDur(DtEmploi, tmp2, false));
                 }
-                ret = d;
             }
+            ret = d;
             return ret;
         }
 
