@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using System.Security.Principal;
@@ -60,7 +61,7 @@ public class Registration
         try
         {
             NetworkInterface[] interfaces = NetworkInterface.GetAllNetworkInterfaces();
-            NetworkInterface currentInterface = interfaces[0];
+            NetworkInterface currentInterface = interfaces.FirstOrDefault(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback) ?? interfaces[0];
             if (!name.Equals(""))
             {
                 foreach (NetworkInterface nicInterface in interfaces)
