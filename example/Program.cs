@@ -124,12 +124,17 @@ namespace Example
 
         /// <summary>
         /// Converts as Excel-DNA does: an omitted argument is ExcelMissing for object, a one-cell
-        /// missing range for object[], an empty array, "" or the type's zero value otherwise; a
-        /// serial number becomes a DateTime for a date parameter.
+        /// missing range for object[], an empty array, "" or the type's zero value otherwise; text
+        /// parameters take the argument as written; a serial number becomes a DateTime for a date
+        /// parameter.
         /// </summary>
         static object Argument(string text, Type type)
         {
             Match call = Regex.Match(text, @"^(\w+)\((.*)\)$");
+            if (type == typeof(string) && !call.Success)
+            {
+                return text;
+            }
             object value = text == "" ? ExcelMissing.Value
                 : call.Success ? Call(call.Groups[1].Value, call.Groups[2].Value.Split(';'))
                 : text.Contains(",") ? text.Split(',').Select(Cell).ToArray()
