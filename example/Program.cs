@@ -14,7 +14,7 @@ using ExcelDna.Integration;
 
 namespace Example
 {
-    static class Program
+    public static class Program
     {
         static int Main(string[] args)
         {
@@ -53,7 +53,7 @@ namespace Example
         /// TRUE and FALSE Booleans, empty cells null and anything else text. A single cell is a
         /// value, any other block a 1-based object[,], as Value2 gives them.
         /// </summary>
-        static Dictionary<string, object> ReadRanges(string path)
+        public static Dictionary<string, object> ReadRanges(string path)
         {
             Dictionary<string, object> ranges = new Dictionary<string, object>();
             foreach (string block in Regex.Split(File.ReadAllText(path).Replace("\r", ""), @"\n\s*\n"))
