@@ -198,6 +198,23 @@ namespace Tests
                 l *= 1 - qx * Math.Pow(1 - scale, 2020 - 1994);
             }
             Assert.Equal(l, lx[66], 6);
+
+            // A year-by-year scale blends every column: 2014 to 2020 uses columns 2 to 7, and
+            // column 7 differs between the sexes.
+            lx = AF.LX(1.5, "UP94ICA", 0, 0, true, "CPM_B", 2014, 2020, 0);
+            var scale1 = (object[,])Ranges["'[Belvevel Qx.xlsm]CPM_B'!CPM_B1"];
+            var scale2 = (object[,])Ranges["'[Belvevel Qx.xlsm]CPM_B'!CPM_B2"];
+            l = 1e6;
+            for (int row = 1; row <= 70; row++)
+            {
+                double qx = 0.5 * Column(Qx + "UP94ICA1", row) + 0.5 * Column(Qx + "UP94ICA2", row);
+                for (int col = 2; col <= 7; col++)
+                {
+                    qx *= 1 - 0.5 * ((double)scale1[row, col] + (double)scale2[row, col]);
+                }
+                l *= 1 - qx;
+            }
+            Assert.Equal(l, lx[71], 6);
         }
     }
 }

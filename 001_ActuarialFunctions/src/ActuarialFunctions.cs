@@ -2528,7 +2528,7 @@ namespace ActuarialFunctions
                     {
                         for (i = 1; i <= 120; i++)
                         {
-                            for (k = 1; k <= end - start; k++)
+                            for (k = 1; k <= end - start + 1; k++)
                             {
                                 tblScale.SetValue(Coeff * (double)tblScale1.GetValue(i, k) + Coeff1 * (double)tblScale2.GetValue(i, k), i, k);
                             }
