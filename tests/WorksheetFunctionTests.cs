@@ -27,11 +27,18 @@ namespace Tests
         public void DateFunctions()
         {
             Assert.Equal(new DateTime(2021, 7, 31), AF.AddDate(new DateTime(2020, 1, 31), 1.5));
+            // 0.96 year: 11 whole months, then 0.52 month of days.
+            Assert.Equal(new DateTime(2021, 1, 16), AF.AddDate(new DateTime(2020, 1, 31), 0.96));
             Assert.Equal(40 + 259 / 365.0, AF.zDur(new DateTime(1980, 6, 15), new DateTime(2021, 3, 1)), 6);
+            // A 29 February's anniversary in a common year is the 28th.
+            Assert.Equal(21 + 1 / 365.0, AF.zDur(new DateTime(2000, 2, 29), new DateTime(2021, 3, 1)), 6);
             // Age 65 comes in 2035, 80 points of age plus service in 2025.
             Assert.Equal(new DateTime(2025, 1, 1), AF.EligDate(new DateTime(1970, 1, 1), 65, new DateTime(2000, 1, 1), 0, 80));
             Assert.Equal(new DateTime(2035, 1, 1), AF.EligDate(new DateTime(1970, 1, 1), 65, new DateTime(2000, 1, 1), 0, 80, true));
             Assert.Equal(new DateTime(2021, 3, 31), AF.LastDayOfMonth(new DateTime(2021, 3, 15)));
+            Assert.Equal(new DateTime(2021, 3, 31), AF.LastDayOfMonth(new DateTime(2021, 3, 1)));
+            // 1 May 2021 is a Saturday.
+            Assert.Equal(new DateTime(2021, 5, 3), AF.FirstDayOfMonth(new DateTime(2021, 5, 15), false, true));
             Assert.Equal("15 mars 2020", AF.FmtDate(new DateTime(2020, 3, 15), "F"));
             Assert.Equal("March 15, 2020", AF.FmtDate(new DateTime(2020, 3, 15), "E"));
             Assert.Equal("March", AF.FmtMonth(new DateTime(2020, 3, 15), "E"));
@@ -42,6 +49,13 @@ namespace Tests
         {
             Assert.Equal(1074.0, AF.AWE(2020, 6));
             Assert.Equal(133.7, AF.CPI(2019, 6));
+            // Codes 3 and 4 with the default month 13 take the 12 months of the year.
+            var awe = (object[,])Ranges["'[Belvevel Stat.xlsm]AWEStat'!AWEStat"];
+            var cpi = (object[,])Ranges["'[Belvevel Stat.xlsm]CPIStat'!CPIStat"];
+            Func<object[,], int, double> months = (table, row) => Enumerable.Range(2, 12).Sum(col => (double)table[row, col]);
+            Assert.Equal(months(awe, 3) / 12, AF.AWE(2020, 13, 3), 10);
+            Assert.Equal(months(awe, 3) / months(awe, 2), AF.AWE(2020, 13, 4), 10);
+            Assert.Equal(months(cpi, 3) / 12, AF.CPI(2020, 13, 3), 10);
             Assert.Equal(58700.0, AF.CPP(2020, 1));
             Assert.Equal(57400.0, AF.QPP(2019, 1));
             Assert.Equal(613.53, AF.OAS(2020));
@@ -72,6 +86,9 @@ namespace Tests
             Assert.Equal(annuity, AF.JS(65, lx, Five, freq_Opt: 1.0), 8);
             double insurance = Enumerable.Range(0, 120).Sum(k => (L(lx, 65 + k) - L(lx, 66 + k)) / l65 * Math.Pow(1.05, -k - 0.5));
             Assert.Equal(insurance, AF.LifeIns(65, 65, lx, Five), 8);
+            // Weights by policy year: 1 for the first, then 0.5 from the second on.
+            double weighted = Enumerable.Range(0, 120).Sum(k => (k == 0 ? 1 : 0.5) * (L(lx, 65 + k) - L(lx, 66 + k)) / l65 * Math.Pow(1.05, -k - 0.5));
+            Assert.Equal(weighted, AF.LifeIns(65, 65, lx, Five, 0, null, new object[] { 1.0, 0.5 }), 8);
             // 2000 × 16 years to 1995, then 1500 a year from hire to joining, or to 1990 without a joining date.
             Assert.Equal(2000 * 16 + 1500 * 5, AF.RetAllowance(new DateTime(1980, 6, 15), new DateTime(2000, 3, 1), new DateTime(1985, 7, 1)));
             Assert.Equal(2000 * 16 + 1500 * 10, AF.RetAllowance(new DateTime(1980, 6, 15), new DateTime(2000, 3, 1), DateTime.MinValue));
@@ -103,14 +120,24 @@ namespace Tests
             double s = 50000;
             double average = (0.5 * s * 1.03 * 1.03 + s * 1.03 + s + s / 1.03 + s / (1.03 * 1.03) + 0.5 * s / Math.Pow(1.03, 3)) / 5;
             Assert.Equal(average, AF.AverageSal(s, new[] { 0.03 }, 40, 42.5, 5, new object[] { ExcelMissing.Value }, new object[] { ExcelMissing.Value }), 6);
+            // Without participation every history year counts in full, the oldest and a lone one too.
+            Assert.Equal((s + 45000 + 40000) / 3, AF.AverageSal(s, new[] { 0.03 }, 40, 41, 3, new object[] { 40000.0, 45000.0 }, new object[] { ExcelMissing.Value }), 6);
+            Assert.Equal((s + 45000) / 2, AF.AverageSal(s, new[] { 0.03 }, 40, 41, 2, new object[] { 45000.0 }, new object[] { ExcelMissing.Value }), 6);
             double[] earnings = { 15000, 20000, 20000, 18000, 18000, 29000, 29000, 35000, 35000 };
             double[] service = { 0.2248, 0.2223, 0, 0.7383, 0.0146, 0, 0.8058, 0.8513, 0.1801 };
             Assert.Equal(170000 / 3.0372, AF.BestAverageEarnings(5, 9, earnings, service), 6);
             Assert.Equal(25, AF.BestConsecutiveAverageEarnings(2, 0, new double[] { 10, 20, 30 }), 10);
+            // Out of 2 years, only the first 2 entries are considered.
+            Assert.Equal(15, AF.BestAverageEarnings(2, 2, new double[] { 10, 20, 30 }), 10);
+            Assert.Equal(15, AF.BestConsecutiveAverageEarnings(2, 2, new double[] { 10, 20, 30 }), 10);
             Assert.Equal(0.10, AF.FundReturn(100, 110, 10), 12);
             Assert.Equal(s * (Math.Pow(1.05, -0.5) + 1.03 * Math.Pow(1.05, -1.5)), AF.PVSal(s, 40, 42, new[] { 0.03 }, Five), 6);
+            Assert.Equal(s * (Math.Pow(1.05, -0.5) + 1.03 * Math.Pow(1.05, -1.5) + 0.6 * 1.03 * 1.03 * Math.Pow(1.05, -2.3)), AF.PVSal(s, 40, 42.6, new[] { 0.03 }, Five), 6);
             Assert.Equal(2000 * Math.Pow(1.04, 1.5) + 2000 * Math.Pow(1.04, 0.5),
                 AF.SumContrib(30, 32, 0.05, 40000, new[] { 0.0 }, new[] { 0.04 }, TxMAGA: new double[0]), 6);
+            // A half year more: the whole years earn it in full, its own contribution a quarter year.
+            Assert.Equal(2000 * Math.Pow(1.04, 2) + 2000 * Math.Pow(1.04, 1) + 1000 * Math.Pow(1.04, 0.25),
+                AF.SumContrib(30, 32.5, 0.05, 40000, new[] { 0.0 }, new[] { 0.04 }, TxMAGA: new double[0]), 6);
         }
 
         [Fact]

@@ -94,9 +94,8 @@ namespace ActuarialFunctions
             date = date.AddYears(Convert.ToInt32(Math.Floor(Math.Abs(Add1))) * Math.Sign(Add1));
             // Utility.Frac keeps only the fractional part of Add1 for the month and day steps.
             Add1 = Utility.Frac(Add1);
-            // Convert.ToInt32 rounds to the nearest integer rather than truncating, so the month
-            // count is the rounded value of fraction × 12.
-            date = date.AddMonths(Convert.ToInt32(Add1 * 12));
+            // The month count is the whole part of fraction × 12; what is left goes to the day step.
+            date = date.AddMonths(Convert.ToInt32(Utility.Tronque(Add1 * 12)));
             // What remains after whole months is turned back into a fraction of a year, and the
             // next line converts it to days on a 365-day year.
             Add1 = Utility.Frac(12 * Add1) / 12;
@@ -260,19 +259,18 @@ namespace ActuarialFunctions
             double currentSalary = 0;
             try
             {
-                // TailleSal is the index of the most recent history year. It stays 0 both for an
-                // empty history and for a one-year history, and TailleSal 0 selects the
-                // backward-projection branch further down.
+                // TailleSal is the index of the most recent history year. An empty history
+                // selects the backward-projection branch further down.
                 if(Salaires.Length!=0)
 	            {
                     TailleSal = Salaires.Length-1;
             	}
-                // Without a participation vector one is built with 1 for each index from 1 up to
+                // Without a participation vector one is built with 1 for each index from 0 up to
                 // TailleSal, so those years count as full years.
                 if (Part.Length == 0)
                 {
                     Part = new double[TailleSal + 1];
-                    j = 1;
+                    j = 0;
 
                     for (; j <= TailleSal; j++)
                     {
@@ -318,9 +316,9 @@ namespace ActuarialFunctions
                     // which the loop below uses as a flat annual rate for deflating backward.
                     TmpFract = Utility.GetFirstTaux(TxSal);
                 }
-                if (TailleSal == 0)
+                if (Salaires.Length == 0)
                 {
-                    // No usable history: years before Age are priced by discounting SalCourant one
+                    // No history: years before Age are priced by discounting SalCourant one
                     // more year per pass. Continuing the example, the remaining 2.5 years are 1 at
                     // S/1.03, 1 at S/1.03² and 0.5 at S/1.03³.
                     while (iPeriode > 0)
@@ -332,7 +330,7 @@ namespace ActuarialFunctions
                         k_index++;
                     }
                 }
-                if (TailleSal > 0)
+                if (Salaires.Length > 0)
                 {
                     k_index = 0;
                     // The history is walked from the newest entry (TailleSal) toward the oldest
@@ -487,8 +485,9 @@ namespace ActuarialFunctions
                         // Trailing 12 months ending at Mois. The first loop adds months Mois down
                         // to 1 of An and counts them in j. The second adds December backward in An
                         // - 1 until j reaches 12. For Mois 4 that is April to January (4 values),
-                        // then December to May of the prior year (8 values). With Mois from 1 to
-                        // 12, exactly 12 monthly columns are read.
+                        // then December to May of the prior year (8 values). Month 13 is taken as
+                        // December, so exactly 12 monthly columns are read.
+                        Mois = Math.Min(Mois, 12);
                         while (Mois > 0)
                         {
                             d += lookup(An, rangeString, Mois + 1, false);
@@ -508,6 +507,7 @@ namespace ActuarialFunctions
                     case 4: 
                         // Same 12-month window as code 3, summed for An into d and for An - 1 into
                         // d2. The result is d / d2, or d / d2 - 1 with Augmentation.
+                        Mois = Math.Min(Mois, 12);
                         while (Mois > 0)
                         {
                             d += lookup(An, rangeString, Mois + 1, false);
@@ -586,10 +586,10 @@ namespace ActuarialFunctions
             {
                 OutOf = NbYears;
             }
-            // Array.Resize keeps the first OutOf + 1 entries of the history and drops the rest.
+            // Array.Resize keeps the first OutOf entries of the history and drops the rest.
             if (OutOf != 0 & EarningsHistory.Length > OutOf)
             {
-                Array.Resize(ref EarningsHistory, OutOf + 1);
+                Array.Resize(ref EarningsHistory, OutOf);
             }
             int i = 0;
             // ServiceHistory is aligned to the earnings: missing gives all 1, a longer vector is
@@ -700,9 +700,9 @@ namespace ActuarialFunctions
             }
             if (OutOf != 0 & EarningsHistory.Length > OutOf)
             {
-                // Array.Resize keeps the first OutOf + 1 history entries, as in
+                // Array.Resize keeps the first OutOf history entries, as in
                 // BestAverageEarnings.
-                Array.Resize(ref EarningsHistory, OutOf + 1);
+                Array.Resize(ref EarningsHistory, OutOf);
             }
             double t = 0;
             double total = 0;
@@ -1199,7 +1199,7 @@ namespace ActuarialFunctions
                     //  I
                     Retour = Retour + "I";
                 }
-                else if (i[0] >= '\xD2' && i[0] <= '\xD2')
+                else if (i[0] >= '\xD2' && i[0] <= '\xD6')
                 {
                     //  O
                     Retour = Retour + "O";
@@ -1311,7 +1311,8 @@ namespace ActuarialFunctions
                     case 3:
                         // Trailing 12 months: months j down to 1 of An, then December backward in
                         // An - 1 until k reaches 12, averaged over 12. For j = 4 that is January
-                        // to April plus May to December of the prior year.
+                        // to April plus May to December of the prior year; month 13 is December.
+                        j = Math.Min(j, 12);
                         while (j > 0)
                         {
                             d += lookup(An, rangeString, j + 1, false);
@@ -1331,6 +1332,7 @@ namespace ActuarialFunctions
                     case 4: 
                         // The same window for An and An - 1, returned as a ratio or, with
                         // Augmentation, as a rate.
+                        j = Math.Min(j, 12);
                         while (j > 0)
                         {
                             d += lookup(An, rangeString, j + 1, false);
@@ -1703,6 +1705,7 @@ namespace ActuarialFunctions
                     Dt = Dt.AddMonths(1);
                 }
             }
+            Dt = new DateTime(Dt.Year, Dt.Month, 1);
             if (Ouvrable == true)
             {
                 while (Dt.DayOfWeek == DayOfWeek.Sunday | Dt.DayOfWeek == DayOfWeek.Saturday)
@@ -1710,7 +1713,7 @@ namespace ActuarialFunctions
                     Dt = Dt.AddDays(1);
                 }
             }
-            return new DateTime(Dt.Year, Dt.Month, 1);
+            return Dt;
         }
 
         /// <summary>
@@ -2266,7 +2269,7 @@ namespace ActuarialFunctions
             *  Date function
             ****************************************************************/
 
-            Dt = FirstDayOfMonth(Dt);
+            Dt = new DateTime(Dt.Year, Dt.Month, 1).AddMonths(1);
             Dt = Dt.Subtract(new TimeSpan(1, 0, 0, 0));
             if (Ouvrable == true)
             {
@@ -2340,9 +2343,9 @@ namespace ActuarialFunctions
                 // floor against values a hair under a whole number. A weight is read only while t
                 // is inside the vector, and beyond it the last weight read stays in force.
                 t = Convert.ToInt32(Math.Floor(i - AgeIns + 1 + 0.2));
-                if (t < k)
+                if (t <= k)
                 {
-                    d = Poids[t];
+                    d = Poids[t - 1];
                 }
                 // Deaths between i and i + 1, discounted from the middle of that year back to Age.
                 dtmp = GetLx(i, Lx) - GetLx(i + 1, Lx);
@@ -2898,7 +2901,7 @@ namespace ActuarialFunctions
 
             // j whole years and d the fraction; the fraction is paid at the middle of its own
             // part-year, at j + d/2, with j years of salary growth.
-            j = Convert.ToInt32(Ag2 - Ag1);
+            j = Convert.ToInt32(Utility.Tronque(Ag2 - Ag1));
             d = Utility.Frac(Ag2 - Ag1);
 
             for (i = 1; i <= j; i++)
@@ -2920,7 +2923,7 @@ namespace ActuarialFunctions
         [ExcelFunctionDoc(
             Name = "QPP",
             Description = "Quebec Pension Plan statistics»",
-            HelpTopic = "http://help.pension-tools.example/index.php/actuarial-canada/oas/?lang=en",
+            HelpTopic = "http://help.pension-tools.example/index.php/actuarial-canada/qpp/?lang=en",
             Category = "Actuarial - Canada",
             Summary = "Returns the statistics for Quebec Pension Plan for «Year»",
             Returns = "Code = 1: YMPE; 2: Maximum retirement pension at age 65; 3: Basic exemption for the purposes of calculating the contribution; 4: Contribution rate for employee / employer; 5: Maximum contribution (default value is 1)",
@@ -2957,7 +2960,7 @@ namespace ActuarialFunctions
         [ExcelFunctionDoc(
             Name = "RRQ",
             Description = "Quebec Pension Plan statistics»",
-            HelpTopic = "http://help.pension-tools.example/index.php/actuarial-canada/oas/?lang=en",
+            HelpTopic = "http://help.pension-tools.example/index.php/actuarial-canada/qpp/?lang=en",
             Category = "Actuarial - Canada",
             Summary = "Returns the statistics for Quebec Pension Plan for «Year»",
             Returns = "Code = 1: YMPE; 2: Maximum retirement pension at age 65; 3: Basic exemption for the purposes of calculating the contribution; 4: Contribution rate for employee / employer; 5: Maximum contribution (default value is 1)",
@@ -3286,9 +3289,9 @@ namespace ActuarialFunctions
                 cot2 = d * Tx2 * Math.Max(0d, Sal - MAGA) / VT(TxMAGA, j);
             }
 
-            // The running total then earns d × IndexFirstYear more years of interest, which is
-            // nothing when d is 0.
-            ret = (ret + (cot + cot2)) / VT(TxInt, d * IndexFirstYear);
+            // The whole years' total then earns d more years of interest, and the fractional
+            // year's contribution d × IndexFirstYear; both are nothing when d is 0.
+            ret = ret / VT(TxInt, d) + (cot + cot2) / VT(TxInt, d * IndexFirstYear);
             // The starting balance earns interest for the full span Age2 - Age1.
             return ret + CotIni / (VT(TxInt, Ag2 - Ag1) * (1 - 0));
         }
@@ -3378,13 +3381,12 @@ namespace ActuarialFunctions
             int i1 = 0;
             int i2 = 0;
 
-            // Convert.ToInt32 rounds to the nearest integer rather than flooring, so d1 and d2 can
-            // be negative. The formula below then takes the line through table ages i and i + 1 at
-            // the exact age.
-            d1 = Age - Convert.ToInt32(Age);
-            i1 = Convert.ToInt32(Age);
-            i2 = Convert.ToInt32(Age + zDur);
-            d2 = Age + zDur - Convert.ToInt32(Age + zDur);
+            // Whole ages and fractions are taken with Math.Floor, as GetLx takes them, so each end
+            // lies on the line between table ages i and i + 1.
+            d1 = Age - Convert.ToInt32(Math.Floor(Age));
+            i1 = Convert.ToInt32(Math.Floor(Age));
+            i2 = Convert.ToInt32(Math.Floor(Age + zDur));
+            d2 = Age + zDur - Convert.ToInt32(Math.Floor(Age + zDur));
 
             if (d1 == 0 & d2 == 0)
             {
@@ -3720,16 +3722,17 @@ namespace ActuarialFunctions
             y2 = Date2.Month;
             j = Date2.Day;
             // If Date2's month-day falls before Date1's, the anniversary is in the year before
-            // Date2; otherwise it is in Date2's year.
+            // Date2; otherwise it is in Date2's year. AddYears moves a 29 February to the 28th in
+            // a common year.
             if ((100 * y2 + j) < (100 * y + d))
             {
                 So = D2m2j2 - 1 - D1m1j1;
-                Date1 = new DateTime(D2m2j2 - 1, y, d);
+                Date1 = Date1.Date.AddYears(D2m2j2 - 1 - D1m1j1);
             }
             else
             {
                 So = D2m2j2 - D1m1j1;
-                Date1 = new DateTime(D2m2j2, y, d);
+                Date1 = Date1.Date.AddYears(D2m2j2 - D1m1j1);
             }
             TimeSpan t = Date2.Subtract(Date1);
             // Days since the anniversary over 365, so a full leap year adds slightly more than 1.

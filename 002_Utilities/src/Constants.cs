@@ -21,7 +21,7 @@ public static class Constants
     public const string cppHelp = "http://www.addin-help.example/index.php/actuarial-canada/cpp/?lang=en";
     public const string maxtransferHelp = "http://www.addin-help.example/index.php/actuarial-canada/maxtransfer/?lang=en"; 
     public const string oasHelp = "http://www.addin-help.example/index.php/actuarial-canada/oas/?lang=en";
-    public const string qppHelp = "http://www.addin-help.example/index.php/actuarial-canada/oas/?lang=en";
+    public const string qppHelp = "http://www.addin-help.example/index.php/actuarial-canada/qpp/?lang=en";
     public const string retallowanceHelp = "http://www.addin-help.example/index.php/actuarial-canada/retallowance/?lang=en"; 
     public const string taxstatHelp = "http://www.addin-help.example/index.php/actuarial-canada/taxstat/?lang=en";
 

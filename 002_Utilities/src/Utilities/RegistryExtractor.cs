@@ -49,9 +49,14 @@ namespace Utilities
          if (regtype == 1 && !hasAdminRights())
          {
             MessageBox.Show("You need to run Excel as an Administrator to perform this action.","Admin Privileges needed");
+            regsubkey.Dispose();
             return false;
          }
-         regsubkey.OpenSubKey(gRegPath,true).SetValue(regvalueNm,regvalue,RegistryValueKind.String);
+         using (regsubkey)
+         using (RegistryKey companyKey = regsubkey.CreateSubKey(gRegPath))
+         {
+            companyKey.SetValue(regvalueNm,regvalue,RegistryValueKind.String);
+         }
          return true;
       }
 
@@ -73,14 +78,22 @@ namespace Utilities
             }
             try
             {
-                regvalue = regsubkey.OpenSubKey(gRegPath,false).GetValue(regvalueNm, "").ToString();
+                using (regsubkey)
+                using (RegistryKey companyKey = regsubkey.OpenSubKey(gRegPath,false))
+                {
+                    regvalue = companyKey.GetValue(regvalueNm, "").ToString();
+                }
             }
             catch (Exception ex)
             {
                 if (ex is NullReferenceException)
                 {
                     regvalue = "";
-                }             
+                }
+                else
+                {
+                    throw;
+                }
             }
             return regvalue;
         }
@@ -207,18 +220,20 @@ namespace Utilities
         {
             try
             {
-                RegistryKey rkey = Registry.CurrentUser.OpenSubKey(SubKeyNm, true);
-                foreach (string s in rkey.GetValueNames())
+                using (RegistryKey rkey = Registry.CurrentUser.OpenSubKey(SubKeyNm, true))
                 {
-                    if (s.StartsWith(regvalueNm) & object.Equals(rkey.GetValue(s), regvalue))
+                    foreach (string s in rkey.GetValueNames())
                     {
-                        rkey.DeleteValue(s, false);
+                        if (s.StartsWith(regvalueNm) & object.Equals(rkey.GetValue(s), regvalue))
+                        {
+                            rkey.DeleteValue(s, false);
+                        }
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                throw ex;
+                throw;
             }
         }
     }
