@@ -17,7 +17,6 @@ using System.Collections.Generic;
 
 using Excel = Microsoft.Office.Interop.Excel;
 
-using NAL = ExcelDna;
 using ExcelDna.Integration;
 using ExcelDna.Documentation;
 using ExcelDna.IntelliSense;
@@ -27,7 +26,7 @@ namespace ActuarialFunctions
     /// <summary>
     /// Defines actuarial functions for use in Excel spreadsheets.
     /// </summary>
-    public partial class ActuarialFunctions : NAL.Integration.IExcelAddIn
+    public partial class ActuarialFunctions : IExcelAddIn
     {
         /// <summary>
         /// Application object captured in AutoOpen; the lookup helpers and EligDate do not read
