@@ -12,8 +12,8 @@ namespace ActuarialFunctions
         /// </summary>
         private static object[,] getRangeValues(string rangeName, bool useValue)
         {
-            Microsoft.Office.Interop.Excel.Application Globalxlapp = (Microsoft.Office.Interop.Excel.Application)ExcelDnaUtil.Application;
-            Microsoft.Office.Interop.Excel.Range range = Globalxlapp.Range[rangeName];
+            Microsoft.Office.Interop.Excel.Application xlapp = (Microsoft.Office.Interop.Excel.Application)ExcelDnaUtil.Application;
+            Microsoft.Office.Interop.Excel.Range range = xlapp.Range[rangeName];
             return (object[,])(useValue ? range.Value : range.Value2);
         }
 
@@ -22,8 +22,8 @@ namespace ActuarialFunctions
         /// </summary>
         private static T getRangeValue<T>(string rangeName)
         {
-            Microsoft.Office.Interop.Excel.Application Globalxlapp = (Microsoft.Office.Interop.Excel.Application)ExcelDnaUtil.Application;
-            return (T)Convert.ChangeType(Globalxlapp.Range[rangeName].Value2, typeof(T));
+            Microsoft.Office.Interop.Excel.Application xlapp = (Microsoft.Office.Interop.Excel.Application)ExcelDnaUtil.Application;
+            return (T)Convert.ChangeType(xlapp.Range[rangeName].Value2, typeof(T));
         }
     }
 }

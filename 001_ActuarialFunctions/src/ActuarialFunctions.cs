@@ -1147,63 +1147,61 @@ namespace ActuarialFunctions
             *  Élimine les accents
             *  String function
             ****************************************************************/
-            string i = "";
             string Retour = "";
 
-            foreach (char i_loopVariable in Nom)
+            foreach (char c in Nom)
             {
-                i = "" + i_loopVariable;
                 // Plain ASCII digits and letters are kept as they are.
-                if ((i[0] >= '0' && i[0] <= '9') || (i[0] >= 'A' && i[0] <= 'Z') || (i[0] >= 'a' && i[0] <= 'z'))
+                if ((c >= '0' && c <= '9') || (c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z'))
                 {
-                    Retour = Retour + i;
+                    Retour = Retour + c;
                 }
-                else if (i[0] >= '\xE0' && i[0] <= '\xE4')
+                else if (c >= '\xE0' && c <= '\xE4')
                 {
                     //  a
                     Retour = Retour + "a";
                 }
-                else if (i[0] >= '\xE8' && i[0] <= '\xEB')
+                else if (c >= '\xE8' && c <= '\xEB')
                 {
                     //  e
                     Retour = Retour + "e";
                 }
-                else if (i[0] >= '\xEC' && i[0] <= '\xEF')
+                else if (c >= '\xEC' && c <= '\xEF')
                 {
                     //  i
                     Retour = Retour + "i";
                 }
-                else if (i[0] >= '\xF2' && i[0] <= '\xF6')
+                else if (c >= '\xF2' && c <= '\xF6')
                 {
                     //  o
                     Retour = Retour + "o";
                 }
-                else if (i[0] >= '\xF9' && i[0] <= '\xFC')
+                else if (c >= '\xF9' && c <= '\xFC')
                 {
                     //  u
                     Retour = Retour + "u";
                 }
-                else if (i[0] >= '\xC0' && i[0] <= '\xC4')
+                else if (c >= '\xC0' && c <= '\xC4')
                 {
                     //  A
                     Retour = Retour + "A";
                 }
-                else if (i[0] >= '\xC8' && i[0] <= '\xCB')
+                else if (c >= '\xC8' && c <= '\xCB')
                 {
                     //  E
                     Retour = Retour + "E";
                 }
-                else if (i[0] >= '\xCC' && i[0] <= '\xCF')
+                else if (c >= '\xCC' && c <= '\xCF')
                 {
                     //  I
                     Retour = Retour + "I";
                 }
-                else if (i[0] >= '\xD2' && i[0] <= '\xD6')
+                else if (c >= '\xD2' && c <= '\xD6')
                 {
                     //  O
                     Retour = Retour + "O";
                 }
-                else if (i[0] >= '\xD9' && i[0] <= '\xDC')
+                else if (c >= '\xD9' && c <= '\xDC')
                 {
                     //  U
                     Retour = Retour + "U";
@@ -3588,9 +3586,9 @@ namespace ActuarialFunctions
 
             double RetVal = 0;
 
-            foreach (double i_loopVariable in V1)
+            foreach (double value in V1)
             {
-                RetVal += i_loopVariable;
+                RetVal += value;
             }
 
             return RetVal;
@@ -3702,36 +3700,36 @@ namespace ActuarialFunctions
             [ExcelArgumentAttribute(Name = "Negative Allowed", Description = "TRUE if we want to allow negative results.  FALSE otherwise. (default value is FALSE)")] bool AccepteNegatif = false)
         {
             /*****************************************************************
-            *  Difference entre deux dates au format D1m1j1 et D2m2j2
+            *  Difference entre deux dates au format a1m1j1 et a2m2j2
             *  Date function
             ****************************************************************/
 
             double ret = 0;
-            int D1m1j1 = 0;
-            int y = 0;
-            int d = 0;
-            int D2m2j2 = 0;
-            int y2 = 0;
-            int j = 0;
+            int a1 = 0;
+            int m1 = 0;
+            int j1 = 0;
+            int a2 = 0;
+            int m2 = 0;
+            int j2 = 0;
             double So = 0;
-            D1m1j1 = Date1.Year;
-            y = Date1.Month;
-            d = Date1.Day;
-            D2m2j2 = Date2.Year;
-            y2 = Date2.Month;
-            j = Date2.Day;
+            a1 = Date1.Year;
+            m1 = Date1.Month;
+            j1 = Date1.Day;
+            a2 = Date2.Year;
+            m2 = Date2.Month;
+            j2 = Date2.Day;
             // If Date2's month-day falls before Date1's, the anniversary is in the year before
             // Date2; otherwise it is in Date2's year. AddYears moves a 29 February to the 28th in
             // a common year.
-            if ((100 * y2 + j) < (100 * y + d))
+            if ((100 * m2 + j2) < (100 * m1 + j1))
             {
-                So = D2m2j2 - 1 - D1m1j1;
-                Date1 = Date1.Date.AddYears(D2m2j2 - 1 - D1m1j1);
+                So = a2 - 1 - a1;
+                Date1 = Date1.Date.AddYears(a2 - 1 - a1);
             }
             else
             {
-                So = D2m2j2 - D1m1j1;
-                Date1 = Date1.Date.AddYears(D2m2j2 - D1m1j1);
+                So = a2 - a1;
+                Date1 = Date1.Date.AddYears(a2 - a1);
             }
             TimeSpan t = Date2.Subtract(Date1);
             // Days since the anniversary over 365, so a full leap year adds slightly more than 1.
@@ -3755,23 +3753,23 @@ namespace ActuarialFunctions
         /// </summary>
         private static double lookup(double key, string range, int column_index, bool range_lookup)
         {
-            Microsoft.Office.Interop.Excel.Application Globalxlapp = (Microsoft.Office.Interop.Excel.Application)ExcelDnaUtil.Application;
-            return Globalxlapp.WorksheetFunction.VLookup(key, Globalxlapp.Range[range], column_index, range_lookup);
+            Microsoft.Office.Interop.Excel.Application xlapp = (Microsoft.Office.Interop.Excel.Application)ExcelDnaUtil.Application;
+            return xlapp.WorksheetFunction.VLookup(key, xlapp.Range[range], column_index, range_lookup);
         }
 
         private static bool lookupAsBool(double key, string range, int column_index, bool range_lookup)
         {
-            Microsoft.Office.Interop.Excel.Application Globalxlapp = (Microsoft.Office.Interop.Excel.Application)ExcelDnaUtil.Application;
+            Microsoft.Office.Interop.Excel.Application xlapp = (Microsoft.Office.Interop.Excel.Application)ExcelDnaUtil.Application;
             // Same lookup, with the cell converted by Convert.ToBoolean; CIA code 14 under the
             // 2009 standards reads its value this way.
-            return Convert.ToBoolean(Globalxlapp.WorksheetFunction.VLookup(key, Globalxlapp.Range[range], column_index, range_lookup));
+            return Convert.ToBoolean(xlapp.WorksheetFunction.VLookup(key, xlapp.Range[range], column_index, range_lookup));
         }
         private static string lookupAsString(double key, string range, int column_index, bool range_lookup)
         {
-            Microsoft.Office.Interop.Excel.Application Globalxlapp = (Microsoft.Office.Interop.Excel.Application)ExcelDnaUtil.Application;
+            Microsoft.Office.Interop.Excel.Application xlapp = (Microsoft.Office.Interop.Excel.Application)ExcelDnaUtil.Application;
             // Same lookup returned as text; concatenating with "" turns a null result into ""
             // rather than throwing.
-            return "" + Globalxlapp.WorksheetFunction.VLookup(key, Globalxlapp.Range[range], column_index, range_lookup);
+            return "" + xlapp.WorksheetFunction.VLookup(key, xlapp.Range[range], column_index, range_lookup);
         }
 
         /// <summary>
