@@ -1243,7 +1243,6 @@ namespace ActuarialFunctions
             double d2 = 0;
             string rangeString = null;
             string provinceCode = null;
-            An = Convert.ToInt32(An);
 
             // On vérifie si on a les bonnes valeurs en données d'entrée
 
@@ -1812,7 +1811,7 @@ namespace ActuarialFunctions
         public static string FmtNum(
             [ExcelArgumentAttribute(Name = "Number", Description = "Number that is being formatted")] double Num,
             [ExcelArgumentAttribute(Name = "Decimal", Description = "Number of decimal wanted (default value is 0)")] int Dec = 0,
-            [ExcelArgumentAttribute(Name = "Language", Description = "Language.  Must be either «F» for French or «E» for English (default value is F)")] string Langue = "Langue",
+            [ExcelArgumentAttribute(Name = "Language", Description = "Language.  Must be either «F» for French or «E» for English (default value is F)")] string Langue = "F",
             [ExcelArgumentAttribute(Name = "Currency sign", Description = "Currency sign (default value is $)")] string DSign = "$")
         {
             /*****************************************************************
@@ -2632,7 +2631,7 @@ namespace ActuarialFunctions
             {
                 // Shifting younger reads a lower row, so the loop walks downward to read rows
                 // before they are overwritten. Rows whose source would be below 1 take row 1.
-                for (i = 120; i >= 1; i += -1)
+                for (i = 120; i >= 1; i--)
                 {
                     double val = Utility.Clamp<double>((double)tblMortalityTableProjected.GetValue(Math.Max(1, Math.Min(i + AgeMove, 120)), 1), 0, 1);
                     tblMortalityTableProjected.SetValue(val, i, 1);
@@ -2944,7 +2943,6 @@ namespace ActuarialFunctions
             // Optional.Check supplies 1 when the code is omitted, and the result is then converted
             // to the integer column selector.
             int Code = Convert.ToInt32(Optional.Check(Code_Opt, 1d));
-            An = Convert.ToInt32(An);
             if (An < 1966)
             {
                 return 0;
@@ -3290,7 +3288,7 @@ namespace ActuarialFunctions
             // year's contribution d × IndexFirstYear; both are nothing when d is 0.
             ret = ret / VT(TxInt, d) + (cot + cot2) / VT(TxInt, d * IndexFirstYear);
             // The starting balance earns interest for the full span Age2 - Age1.
-            return ret + CotIni / (VT(TxInt, Ag2 - Ag1) * (1 - 0));
+            return ret + CotIni / VT(TxInt, Ag2 - Ag1);
         }
 
         /// <summary>
@@ -3318,7 +3316,6 @@ namespace ActuarialFunctions
             int Code = Code_Opt == 0 ? 1 : Code_Opt;
             double ret = 0;
 
-            Year = Convert.ToInt32(Year);
             if (Year < 1990 | Code < 1 | Code > 6)
             {
                 ret = 0;
@@ -3393,7 +3390,7 @@ namespace ActuarialFunctions
                 {
                     return 0;
                 }
-                return Lx[i2 + 1] / (Lx[i1 + 1] * 1);
+                return Lx[i2 + 1] / Lx[i1 + 1];
             }
             else if ((i2 + 2) > 120)
             {
@@ -3401,7 +3398,7 @@ namespace ActuarialFunctions
             }
             else
             {
-                return (d2 * Lx[i2 + 2] + (1 - d2) * Lx[i2 + 1]) / (d1 * Lx[i1 + 2] + (1 - d1) * Lx[i1 + 1] * 1);
+                return (d2 * Lx[i2 + 2] + (1 - d2) * Lx[i2 + 1]) / (d1 * Lx[i1 + 2] + (1 - d1) * Lx[i1 + 1]);
             }
         }
 
@@ -3427,7 +3424,7 @@ namespace ActuarialFunctions
             double zDur = Optional.Check(zDur_Opt, 1d);
             // Mortality over the period is the complement of TPX with the same age, vector and
             // span.
-            return System.Convert.ToDouble(1 - TPX(Age, Lx, zDur));
+            return 1 - TPX(Age, Lx, zDur);
         }
 
         [ExcelFunctionDoc(
